@@ -94,7 +94,6 @@ internal sealed class SetupForm : Form
         using var dialog = new FolderBrowserDialog
         {
             Description = "Choose where to install Football Director",
-            UseDescriptionForTitle = true,
             SelectedPath = Directory.Exists(_folder.Text) ? _folder.Text : Installer.DefaultInstallDirectory,
         };
         if (dialog.ShowDialog(this) == DialogResult.OK)
@@ -203,7 +202,7 @@ internal sealed class SetupForm : Form
         _status.Text = text;
         string announcement = text;
         _status.AccessibleDescription = announcement;
-        _status.AccessibilityObject?.RaiseLiveRegionChanged();
+        Program.RaiseLiveRegionChanged(_status);
     }
 
     protected override void OnShown(EventArgs e)

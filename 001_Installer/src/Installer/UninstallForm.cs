@@ -52,7 +52,7 @@ internal sealed class UninstallForm : Form
         _remove.Enabled = false;
         _cancel.Enabled = false;
         _message.Text = "Removing...";
-        _message.AccessibilityObject?.RaiseLiveRegionChanged();
+        Program.RaiseLiveRegionChanged(_message);
 
         try
         {
@@ -63,7 +63,7 @@ internal sealed class UninstallForm : Form
         {
             _message.Text = "Could not finish removing it: " + ex.Message;
         }
-        _message.AccessibilityObject?.RaiseLiveRegionChanged();
+        Program.RaiseLiveRegionChanged(_message);
         _cancel.Text = "&Close";
         _cancel.AccessibleName = "Close";
         _cancel.Enabled = true;

@@ -1,0 +1,79 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Threading;
+using JALROVIK.Setup;
+using Xunit;
+
+namespace Installer.Tests;
+
+public sealed class InstallerTests : IDisposable
+{
+    private readonly string _root = Path.Combine(Path.GetTempPath(), "fd-setup-" + Guid.NewGuid().ToString("N"));
+
+    public InstallerTests()
+    {
+        JALROVIK.Setup.Installer.DesktopDirectory = Path.Combine(_root, "Desktop");
+        JALROVIK.Setup.Installer.StartMenuDirectory = Path.Combine(_root, "Programs");
+    }
+
+    public void Dispose()
+    {
+        if (Directory.Exists(_root)) Directory.Delete(_root, recursive: true);
+    }
+
+    private string Folder => Path.Combine(_root, "Games", "Football Director");
+
+    [Fact]
+    public void Install_unpacks_the_payload_writes_shortcuts_and_records_the_folder()
+    {
+        var reported = new List<double>();
+        new JALROVIK.Setup.Installer().Install(new InstallOptions(Folder, true, true), reported.Add, CancellationToken.None);
+
+        Assert.True(File.Exists(Path.Combine(Folder, "JALROVIK.App.exe")));
+        Assert.Equal(4000, new FileInfo(Path.Combine(Folder, "runtime", "backend.txt")).Length);
+        Assert.Equal(1.0, reported[reported.Count - 1]);
+        Assert.Equal(JALROVIK.Setup.Installer.PayloadSize(), new FileInfo(Path.Combine(Folder, "runtime", "backend.txt")).Length
+            + new FileInfo(Path.Combine(Folder, "JALROVIK.App.exe")).Length);
+        string shortcut = File.ReadAllText(Path.Combine(_root, "Desktop", "Football Director.url"));
+        Assert.Contains("JALROVIK.App.exe", shortcut);
+        Assert.True(File.Exists(Path.Combine(_root, "Programs", "Football Director.url")));
+        Assert.Equal(Path.GetFullPath(Folder), JALROVIK.Setup.Installer.InstalledDirectory());
+        JALROVIK.Setup.Installer.Uninstall(null);
+    }
+
+    [Fact]
+    public void Cancel_midway_leaves_nothing_behind()
+    {
+        using var cancel = new CancellationTokenSource();
+        Assert.ThrowsAny<OperationCanceledException>(() =>
+            new JALROVIK.Setup.Installer().Install(new InstallOptions(Folder, true, true), _ => cancel.Cancel(), cancel.Token));
+
+        Assert.False(Directory.Exists(Path.Combine(_root, "Games")));
+        Assert.False(File.Exists(Path.Combine(_root, "Desktop", "Football Director.url")));
+    }
+
+    [Fact]
+    public void Uninstall_removes_program_and_shortcuts_but_keeps_saved_careers()
+    {
+        new JALROVIK.Setup.Installer().Install(new InstallOptions(Folder, true, true), _ => { }, CancellationToken.None);
+        string careers = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "JALROVIK");
+        Directory.CreateDirectory(careers);
+        string career = Path.Combine(careers, "uninstall-test-career.json");
+        File.WriteAllText(career, "{}");
+        try
+        {
+            JALROVIK.Setup.Installer.Uninstall(null);
+
+            Assert.False(Directory.Exists(Folder));
+            Assert.False(File.Exists(Path.Combine(_root, "Desktop", "Football Director.url")));
+            Assert.False(File.Exists(Path.Combine(_root, "Programs", "Football Director.url")));
+            Assert.Null(JALROVIK.Setup.Installer.InstalledDirectory());
+            Assert.True(File.Exists(career));
+        }
+        finally
+        {
+            File.Delete(career);
+        }
+    }
+}
