@@ -677,3 +677,15 @@ public sealed class YouthUpgradeSet
     [JsonProperty("scouting")]
     public UpgradeInfo Scouting { get; set; } = new();
 }
+
+public sealed class YouthInfrastructure
+{
+    [JsonProperty("upgrades")]
+    public YouthUpgradeSet Upgrades { get; set; } = new();
+}
+
+public sealed class InfrastructureUpgradeResponse
+{
+    [JsonProperty("message")]
+    public string Message { get; set; } = string.Empty;
+}

@@ -83,6 +83,11 @@ namespace JALROVIK.App.Views
             _services.Navigation.Navigate(new LeagueTableView(_services), true);
         }
 
+        private void SelectScoreButton_Click(object sender, RoutedEventArgs e)
+        {
+            _services.Navigation.Navigate(new SelectScoreView(_services), true);
+        }
+
         private void BackButton_Click(object sender, RoutedEventArgs e)
         {
             _services.Navigation.GoBack();

@@ -100,20 +100,22 @@ namespace JALROVIK.App.Views
                     paymentMax = 25000000;
                 }
 
-                TransferMarketResponse marketResponse = await GameClient.Instance.GetTransferMarketByRatingAsync(
-                    ratingMin: ratingMin,
-                    ratingMax: 0,
-                    positionFilter: position,
-                    paymentMax: paymentMax,
-                    salaryMax: 0,
-                    loadImages: true,
-                    loadRelatives: true,
-                    season: "1",
-                    playerType: playerType,
-                    sortMode: sortMode,
-                    limit: _pageSize,
-                    offset: offset,
-                    searchText: searchText);
+                TransferMarketResponse marketResponse = await _services.Backend.InvokeAsync<TransferMarketResponse>("getTransferMarket", new
+                {
+                    ratingMin,
+                    ratingMax = 0,
+                    positionFilter = position,
+                    paymentMax,
+                    salaryMax = 0,
+                    loadImages = true,
+                    loadRelatives = true,
+                    season = "1",
+                    playerType,
+                    sortMode,
+                    limit = _pageSize,
+                    offset,
+                    searchText,
+                });
 
                 if (useVersion != _loadVersion)
                 {

@@ -45,6 +45,16 @@ namespace JALROVIK.App.Views
             _services.Navigation.Navigate(new ScoutingView(_services), true);
         }
 
+        private void FreeAgentsButton_Click(object sender, RoutedEventArgs e)
+        {
+            _services.Navigation.Navigate(new FreeAgentView(_services), true);
+        }
+
+        private void LoanMarketButton_Click(object sender, RoutedEventArgs e)
+        {
+            _services.Navigation.Navigate(new LoanMarketView(_services), true);
+        }
+
         private void BackButton_Click(object sender, RoutedEventArgs e)
         {
             _services.Navigation.GoBack();

@@ -37,6 +37,9 @@ public sealed class SessionState
     // to surface on the next dashboard render. Consumed on dashboard entry.
     public string? PendingStatusMessage { get; set; }
 
+    // The transfer market page last shown.
+    public List<TransferMarketPlayer> TransferMarketSnapshot { get; set; } = new();
+
     // Match-day narration speed: 3, 10, 22, or 30 seconds per goal.
     // Persisted to disk; default 22 s.
     public int MatchSpeedSeconds { get; set; } = 22;

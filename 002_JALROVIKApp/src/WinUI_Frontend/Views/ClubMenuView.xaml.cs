@@ -66,6 +66,21 @@ public partial class ClubMenuView : UserControl
         _services.Navigation.Navigate(new ClubRecordsView(_services), true);
     }
 
+    private void ClubOverviewButton_Click(object sender, RoutedEventArgs e)
+    {
+        _services.Navigation.Navigate(new ClubView(_services), true);
+    }
+
+    private void InfrastructureButton_Click(object sender, RoutedEventArgs e)
+    {
+        _services.Navigation.Navigate(new InfrastructureMenuView(_services), true);
+    }
+
+    private void BoardObjectivesButton_Click(object sender, RoutedEventArgs e)
+    {
+        _services.Navigation.Navigate(new BoardObjectivesView(_services), true);
+    }
+
     private void BackButton_Click(object sender, RoutedEventArgs e)
     {
         _services.Navigation.GoBack();

@@ -63,6 +63,11 @@ public partial class FrontMenuView : UserControl
         _services.Navigation.Navigate(new SaveGameView(_services), true);
     }
 
+    private void MultiplayerButton_Click(object sender, Microsoft.UI.Xaml.RoutedEventArgs e)
+    {
+        _services.Navigation.Navigate(new MultiplayerView(_services), true);
+    }
+
     private void SettingsButton_Click(object sender, Microsoft.UI.Xaml.RoutedEventArgs e)
     {
         _services.Navigation.Navigate(new SettingsView(_services), true);
