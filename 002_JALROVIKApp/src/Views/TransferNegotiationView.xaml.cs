@@ -201,7 +201,7 @@ public partial class TransferNegotiationView : UserControl
             var offerArgs = new
             {
                 playerId = _player.PlayerId,
-                wage = wage,
+                weeklyWage = wage,
                 years = parsedYears
             };
 

@@ -153,7 +153,7 @@ public sealed partial class MatchDaySquadView : UserControl
 
             var result = await _services.Backend.InvokeAsync<SquadResponse>("saveSquadSelection", new
             {
-                selectedIds
+                playerIds = selectedIds
             });
 
             _services.Session.PendingStatusMessage = $"Squad saved. {result.SelectedCount} players selected for the starting eleven. Ready to kick off.";

@@ -247,7 +247,7 @@ public partial class MatchDayView : UserControl
 
         try
         {
-            object args = new { subs };
+            object args = new PlaySecondHalfRequest { Substitutions = subs };
             _matchResult = await _services.Backend.InvokeAsync<PlayMatchDayResponse>("playSecondHalf", args);
             _services.Session.ActiveDashboard = _matchResult.Dashboard;
 

@@ -69,7 +69,7 @@ public sealed partial class LoanMarketView : UserControl
             var result = await _services.Backend.InvokeAsync<JObject>("submitLoanBid", new
             {
                 playerId = _players[index].PlayerId,
-                fee,
+                loanFee = fee,
                 wageContribution = contrib
             });
 
