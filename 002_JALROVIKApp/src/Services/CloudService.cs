@@ -10,8 +10,8 @@ namespace JALROVIK.App.Services;
 
 public sealed class CloudService
 {
-    // Login and cloud saves are handled by the hosted hub service.
-    private const string CloudBase = "https://game-hub.example/api";
+    // Login and cloud saves are handled by the hosted hub service (JALROVIK_HUB_URL points elsewhere).
+    private static readonly string CloudBase = Environment.GetEnvironmentVariable("JALROVIK_HUB_URL") ?? "https://game-hub.example/api";
     private static readonly HttpClient _http = new HttpClient { Timeout = TimeSpan.FromSeconds(15) };
     private static readonly string TokenPath = Path.Combine(
         Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "JALROVIK", "auth_token.json");
