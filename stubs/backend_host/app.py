@@ -411,8 +411,7 @@ def infrastructure():
                       sportsScienceLevel=lv["sportsScience"],
                       upgrades=dict(training=info["training"], medical=info["medical"], trainingGround=info["trainingGround"],
                                     sportsScience=info["sportsScience"])),
-        youth=dict(academyLevel=lv["youthAcademy"], recruitmentLevel=lv["youthRecruitment"], scoutingLevel=lv["youthScouting"],
-                   upgrades=dict(academy=info["youthAcademy"], recruitment=info["youthRecruitment"], scouting=info["youthScouting"])))
+        youth=dict(academyLevel=lv["youthAcademy"], upgrades=dict(academy=info["youthAcademy"], recruitment=info["youthRecruitment"], scouting=info["youthScouting"])))
 
 
 def sponsorship():
@@ -649,14 +648,13 @@ def play_second_half(payload):
     attendance = my_match_done(home["id"], away["id"], hg, ag, events, fh["hi"], fh["ai"])
     S["firstHalf"], S["forced"] = None, None
     others, draws = play_round(rng, skip_mine=True)
-    t = table_rows()
     return dict(phase="FullTime",
                 match=dict(week=S["week"], competition=league_name(), stage=f"Week {S['week']}", attendance=attendance,
                            venue="Home" if mine_home else "Away", stadium=home["stadium"], homeTeam=home["name"],
                            awayTeam=away["name"], homeGoals=hg, awayGoals=ag, stoppageTime=stoppage,
                            scoreLine=f"{home['name']} {hg} - {ag} {away['name']}", events=public_events(events)),
                 otherResults=others, cupDraws=draws, dashboard=dashboard(),
-                leagueTable=dict(leagueName=league_name(), rows=t, playerPosition=next(r["position"] for r in t if r["isPlayerClub"])))
+                leagueTable=league_table())
 
 
 # ---------------------------------------------------------------- the week
@@ -665,9 +663,8 @@ def advance_week():
     if S["week"] > len(S["fixtures"]):
         raise GameError("The season is over. Start the next season.")
     rng = random.Random()
-    others = []
     if S["week"] not in S["played"]:
-        others, _ = play_round(rng)
+        play_round(rng)
     S["balance"] += sponsorship() + facility_income() - weekly_wages() - upkeep()
     for pid in my_club()["squad"]:
         p = player(pid)
@@ -695,7 +692,7 @@ def advance_week():
                     action=True, metadata={"offer_id": oid})
     S["week"] += 1
     save()  # the game saves itself as you play
-    return {"dashboard": dashboard(), "otherResults": others}
+    return {"dashboard": dashboard()}
 
 
 def finish_scouting(a):
@@ -745,7 +742,7 @@ def season_end():
 
 
 def start_new_season():
-    summary = season_end()
+    season_end()  # the summary, prize money and trophies come first
     rows = table_rows()
     tier = my_club()["tier"]
     tiers = len(COUNTRIES[S["country"]][1])
@@ -789,7 +786,7 @@ def start_new_season():
         text += " Out of contract: " + ", ".join(released) + "."
     message("New season", text, "Board")
     save()
-    return {"message": text, "previous": summary["season"]}
+    return {"message": text}
 
 
 # ---------------------------------------------------------------- saving
@@ -804,7 +801,11 @@ def save():
     with open(tmp, "w", encoding="utf-8") as f:
         json.dump(encode(S), f)
     os.replace(tmp, SAVE_FILE)
-    return SAVE_FILE
+
+
+def save_game(_):
+    save()
+    return {"message": "Career saved."}
 
 
 def load():
@@ -870,8 +871,8 @@ def create_club(p):
     return start_career(p["country"], None, new_club=p)
 
 
-def league_table(_):
-    rows = table_rows()
+def league_table(_=None):
+    rows = [{k: v for k, v in r.items() if k != "clubId"} for r in table_rows()]
     return dict(leagueName=league_name(), rows=rows, playerPosition=next(r["position"] for r in rows if r["isPlayerClub"]))
 
 
@@ -1305,7 +1306,7 @@ ACTIONS = {
 ACTIONS.update({name: needs(fn) for name, fn in {
     "getDashboard": lambda _: dashboard(), "advanceWeek": lambda _: advance_week(), "triggerSeasonEnd": lambda _: season_end(),
     "getSeasonSummary": lambda _: season_end(), "startNewSeason": lambda _: start_new_season(),
-    "saveGame": lambda _: {"message": "Career saved.", "path": save()},
+    "saveGame": save_game,
     "getInbox": lambda _: {"messages": S["inbox"]}, "markInboxMessageRead": mark_read, "deleteInboxMessage": delete_message,
     "markAllInboxRead": mark_all, "deleteAllInboxMessages": delete_all, "respondToTransferOffer": respond_offer,
     "getSquad": lambda _: squad_response(), "saveSquadSelection": save_selection, "autoSelectSquad": auto_select_squad,
