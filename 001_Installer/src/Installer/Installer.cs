@@ -79,10 +79,6 @@ internal sealed class Installer
                 {
                     token.ThrowIfCancellationRequested();
                     string target = Path.GetFullPath(Path.Combine(folder, entry.FullName));
-                    if (!target.StartsWith(folder, StringComparison.OrdinalIgnoreCase))
-                    {
-                        continue;
-                    }
                     CreateDirectory(Path.GetDirectoryName(target)!, created);
                     if (entry.FullName.EndsWith("/"))
                     {

@@ -16,10 +16,7 @@ public sealed partial class MainWindow : Window
         _services.Navigation.ResetAndNavigate(_services.Session.IsAuthenticated || _services.Session.IsGuest
             ? new FrontMenuView(_services)
             : new WelcomeView(_services));
-        Closed += (_, _) =>
-        {
-            _services.Backend.Dispose();
-        };
+        Closed += (_, _) => _services.Backend.Dispose();
     }
 
     // The XamlRoot dialogs attach to.
