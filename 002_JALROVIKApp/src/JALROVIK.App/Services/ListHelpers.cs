@@ -2,7 +2,6 @@ using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Controls.Primitives;
 using Microsoft.UI.Xaml.Input;
-using Microsoft.UI.Xaml.Media;
 
 namespace JALROVIK.App.Services;
 
@@ -47,21 +46,16 @@ public static class ListHelpers
         control.Loaded += OnLoaded;
     }
 
-    // For a while after the view opens, focus that drops out of the view (a list refilled
-    // while loading, say) is put back on the control.
+    // For a while after the view opens, focus stays on the control against moves the framework or
+    // the view's own loading makes (a list refilled, say); the player's keys and clicks still move it.
     public static void HoldInitialFocus(FrameworkElement view, Control control, int milliseconds)
     {
         var until = DateTime.UtcNow.AddMilliseconds(milliseconds);
         FocusWhenReady(control);
-        control.LostFocus += (_, _) =>
+        control.LosingFocus += (_, args) =>
         {
-            if (DateTime.UtcNow > until) return;
-            control.DispatcherQueue.TryEnqueue(() =>
-            {
-                var focused = control.XamlRoot is null ? null : FocusManager.GetFocusedElement(control.XamlRoot) as DependencyObject;
-                while (focused is not null && focused != view) focused = VisualTreeHelper.GetParent(focused);
-                if (focused is null) control.Focus(FocusState.Programmatic);
-            });
+            if (DateTime.UtcNow < until && view.IsLoaded && args.InputDevice == FocusInputDeviceKind.None)
+                args.TryCancel();
         };
     }
 
