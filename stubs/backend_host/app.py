@@ -80,7 +80,7 @@ def make_player(rng, country, pos, quality, pid, age=None):
     return dict(id=pid, name=f"{rng.choice(firsts)} {rng.choice(lasts)}", pos=pos, age=age, overall=overall,
                 potential=potential, nationality=nationality, wage=wage, contractYears=rng.randint(1, 4),
                 form=rng.randint(5, 8), morale=rng.choice(["Good", "Content", "Superb"]), injured=0, focus="",
-                transferListed=False, loanListed=False, askingPrice=0, onLoan=False, club=None,
+                transferListed=False, loanListed=False, askingPrice=0, loanFrom=None, club=None,
                 goals=0, assists=0, cleanSheets=0, appearances=0, yellowCards=0, redCards=0,
                 careerGoals=0, careerAssists=0, careerCleanSheets=0, careerAppearances=0, awards=[], **attrs)
 
@@ -755,6 +755,11 @@ def start_new_season():
         first = club_of(rows[0]["clubId"])
         down = min(league_clubs(tier - 1), key=lambda c: c["quality"])
         first["tier"], down["tier"] = tier - 1, tier
+    for pid in [pid for pid in my_club()["squad"] if player(pid)["loanFrom"]]:  # loans end with the season
+        p = player(pid)
+        my_club()["squad"].remove(pid)
+        club_of(p["loanFrom"])["squad"].append(pid)
+        p.update(club=p["loanFrom"], loanFrom=None, contractYears=2)
     released = []
     for p in S["players"].values():
         p["age"] += 1
@@ -775,7 +780,7 @@ def start_new_season():
     S["selection"] = [pid for pid in S["selection"] if pid in my_club()["squad"]]
     S["season"] += 1
     S["seasonSummary"], S["offers"] = None, {}
-    S["sold"] = S["bought"] = 0
+    S["sold"] = S["bought"] = S["highestAttendance"] = 0
     S["streak"]["win"] = S["streak"]["unbeaten"] = 0
     rng = random.Random()
     youth_intake(rng)
@@ -995,8 +1000,9 @@ def loan_bid(p):
         return dict(accepted=False, message=f"{club_of(pl['club'])['name']} want {symbol()}{asking:,} and at least half his wages paid.")
     if fee > S["transferBudget"]:
         return dict(accepted=False, message="You cannot afford that loan fee.")
+    parent = pl["club"]
     join_club(pl, fee, pl["wage"] * share // 100, 1)
-    pl["onLoan"] = True
+    pl["loanFrom"] = parent
     return dict(accepted=True, message=f"{pl['name']} joins on loan until the end of the season.")
 
 
