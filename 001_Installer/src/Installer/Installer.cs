@@ -84,7 +84,7 @@ internal sealed class Installer
                     {
                         continue;
                     }
-                    created.Add(target);
+                    if (!File.Exists(target)) created.Add(target);
                     entry.ExtractToFile(target, overwrite: true);
                     done += entry.Length;
                     progress((double)done / total);
@@ -140,13 +140,29 @@ internal sealed class Installer
         File.WriteAllText(Path.Combine(directory, ShortcutName), contents);
     }
 
-    /// <summary>Removes the program folder (null: the recorded one) and the shortcuts, never the saved careers.</summary>
+    /// <summary>
+    /// Removes the game's files from the folder (null: the recorded one), the folders they leave
+    /// empty, the shortcuts and the install record; nothing else, so never the saved careers.
+    /// </summary>
     internal static void Uninstall(string? folder)
     {
-        folder ??= InstalledDirectory() ?? throw new InvalidOperationException("Football Director is not installed.");
-        if (Directory.Exists(folder))
+        folder = Path.GetFullPath(folder ?? InstalledDirectory() ?? throw new InvalidOperationException("Football Director is not installed."));
+        var paths = new HashSet<string> { folder };
+        using (var zip = OpenPayload())
         {
-            Directory.Delete(folder, recursive: true);
+            foreach (var entry in zip.Entries)
+            {
+                for (string p = Path.GetFullPath(Path.Combine(folder, entry.FullName)).TrimEnd('/', '\\'); p.Length > folder.Length; p = Path.GetDirectoryName(p)!)
+                {
+                    paths.Add(p);
+                }
+            }
+        }
+        // Longest first, so a folder's files are gone before the folder is looked at.
+        foreach (string path in paths.OrderByDescending(p => p.Length))
+        {
+            if (File.Exists(path)) File.Delete(path);
+            else if (Directory.Exists(path) && !Directory.EnumerateFileSystemEntries(path).Any()) Directory.Delete(path);
         }
         foreach (string directory in new[] { DesktopDirectory, StartMenuDirectory })
         {

@@ -181,6 +181,7 @@ internal sealed class SetupForm : Form
         catch (Exception ex)
         {
             Say("Could not install: " + ex.Message);
+            _cancel = null;
             SetBusy(false);
             _progress.Value = 0;
         }

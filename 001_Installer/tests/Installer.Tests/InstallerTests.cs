@@ -43,20 +43,27 @@ public sealed class InstallerTests : IDisposable
     }
 
     [Fact]
-    public void Cancel_midway_leaves_nothing_behind()
+    public void Cancel_midway_removes_only_what_it_created()
     {
+        Directory.CreateDirectory(Folder);
+        File.WriteAllText(Path.Combine(Folder, "JALROVIK.App.exe"), "earlier install");
+        File.WriteAllText(Path.Combine(Folder, "notes.txt"), "the user's");
         using var cancel = new CancellationTokenSource();
         Assert.ThrowsAny<OperationCanceledException>(() =>
             new JALROVIK.Setup.Installer().Install(new InstallOptions(Folder, true, true), _ => cancel.Cancel(), cancel.Token));
 
-        Assert.False(Directory.Exists(Path.Combine(_root, "Games")));
+        Assert.True(File.Exists(Path.Combine(Folder, "JALROVIK.App.exe")));
+        Assert.True(File.Exists(Path.Combine(Folder, "notes.txt")));
+        Assert.False(Directory.Exists(Path.Combine(Folder, "runtime")));
         Assert.False(File.Exists(Path.Combine(_root, "Desktop", "Football Director.url")));
     }
 
     [Fact]
-    public void Uninstall_removes_program_and_shortcuts_but_keeps_saved_careers()
+    public void Uninstall_removes_the_games_files_and_shortcuts_but_keeps_the_users_files()
     {
         new JALROVIK.Setup.Installer().Install(new InstallOptions(Folder, true, true), _ => { }, CancellationToken.None);
+        string notes = Path.Combine(Folder, "notes.txt");
+        File.WriteAllText(notes, "the user's");
         string careers = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "JALROVIK");
         Directory.CreateDirectory(careers);
         string career = Path.Combine(careers, "uninstall-test-career.json");
@@ -65,7 +72,9 @@ public sealed class InstallerTests : IDisposable
         {
             JALROVIK.Setup.Installer.Uninstall(null);
 
-            Assert.False(Directory.Exists(Folder));
+            Assert.False(File.Exists(Path.Combine(Folder, "JALROVIK.App.exe")));
+            Assert.False(Directory.Exists(Path.Combine(Folder, "runtime")));
+            Assert.True(File.Exists(notes));
             Assert.False(File.Exists(Path.Combine(_root, "Desktop", "Football Director.url")));
             Assert.False(File.Exists(Path.Combine(_root, "Programs", "Football Director.url")));
             Assert.Null(JALROVIK.Setup.Installer.InstalledDirectory());
