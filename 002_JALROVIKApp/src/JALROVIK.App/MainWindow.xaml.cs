@@ -13,7 +13,7 @@ public sealed partial class MainWindow : Window
         InitializeComponent();
         _services.Session.Load();
         _services.Navigation.Attach(Host);
-        _services.Navigation.ResetAndNavigate(_services.Session.IsAuthenticated || _services.Session.IsGuest
+        _services.Navigation.ResetAndNavigate(_services.Session.IsAuthenticated
             ? new FrontMenuView(_services)
             : new WelcomeView(_services));
         Closed += (_, _) => _services.Backend.Dispose();
