@@ -595,6 +595,7 @@ def my_match_done(home, away, hg, ag, ev, hi, ai):
         S["highestAttendance"] = max(S["highestAttendance"], attendance)
     S["results"].append(dict(season=S["season"], home=club_of(home)["name"], away=club_of(away)["name"], hg=hg, ag=ag,
                              mineHome=mine_home))
+    season_records()  # the club's all-time records, before anyone can leave
     return attendance
 
 
@@ -691,7 +692,6 @@ def advance_week():
             message(f"Offer for {p['name']}", f"{buyer['name']} offer {symbol()}{fee:,} for {kind} of {p['name']}.", "Transfer",
                     action=True, metadata={"offer_id": oid})
     S["week"] += 1
-    save()  # the game saves itself as you play
     return {"dashboard": dashboard()}
 
 
@@ -755,11 +755,10 @@ def start_new_season():
         first = club_of(rows[0]["clubId"])
         down = min(league_clubs(tier - 1), key=lambda c: c["quality"])
         first["tier"], down["tier"] = tier - 1, tier
-    for pid in [pid for pid in my_club()["squad"] if player(pid)["loanFrom"]]:  # loans end with the season
-        p = player(pid)
-        my_club()["squad"].remove(pid)
-        club_of(p["loanFrom"])["squad"].append(pid)
-        p.update(club=p["loanFrom"], loanFrom=None, contractYears=2)
+    for p in [p for p in S["players"].values() if p["loanFrom"]]:  # loans, in and out, end with the season
+        club_of(p["club"])["squad"].remove(p["id"])
+        club_of(p["loanFrom"])["squad"].append(p["id"])
+        p.update(club=p["loanFrom"], loanFrom=None, contractYears=2 if p["club"] == S["clubId"] else p["contractYears"])
     released = []
     for p in S["players"].values():
         p["age"] += 1
@@ -790,7 +789,6 @@ def start_new_season():
     if released:
         text += " Out of contract: " + ", ".join(released) + "."
     message("New season", text, "Board")
-    save()
     return {"message": text}
 
 
@@ -901,7 +899,9 @@ def save_selection(p):
     unknown = [i for i in ids if i not in my_club()["squad"]]
     if unknown:
         raise GameError("Those players are not in your squad.")
-    S["selection"] = ids[:11]
+    if len(ids) > 11:
+        raise GameError(f"Pick at most eleven players: {len(ids)} are ticked.")
+    S["selection"] = ids
     return squad_response()
 
 
@@ -1070,6 +1070,9 @@ def respond_offer(p):
     buyer["squad"].append(pl["id"])
     pl.update(club=buyer["id"], transferListed=False, loanListed=False)
     S["balance"] += offer["fee"]
+    if offer["loan"]:  # he comes back when the season ends
+        pl["loanFrom"] = S["clubId"]
+        return dict(message=f"{pl['name']} joins {buyer['name']} on loan until the end of the season for {symbol()}{offer['fee']:,}.")
     S["transferBudget"] += offer["fee"] // 2
     S["sold"] += offer["fee"]
     return dict(message=f"{pl['name']} joins {buyer['name']} for {symbol()}{offer['fee']:,}.")
@@ -1225,9 +1228,15 @@ def scout_reports(_):
 
 
 def season_records():
+    """The squad, this season's top scorer, and the club's best so far for goals and appearances ([name, count]),
+    kept when the holder leaves."""
     squad = [player(pid) for pid in my_club()["squad"]]
-    return squad, max(squad, key=lambda p: p["goals"]), max(squad, key=lambda p: p["careerGoals"] + p["goals"]), \
-        max(squad, key=lambda p: p["careerAppearances"] + p["appearances"])
+    best = S.setdefault("best", dict(goals=["", 0], apps=["", 0]))
+    for key, total in (("goals", lambda p: p["careerGoals"] + p["goals"]), ("apps", lambda p: p["careerAppearances"] + p["appearances"])):
+        p = max(squad, key=total)
+        if total(p) >= best[key][1]:
+            best[key] = [p["name"], total(p)]
+    return squad, max(squad, key=lambda p: p["goals"]), best["goals"], best["apps"]
 
 
 def club_hub(_):
@@ -1235,8 +1244,8 @@ def club_hub(_):
     _, season_top, top, apps = season_records()
     finishes = [h["position"] for h in S["history"] if h["tier"] == 1] or [999]
     return dict(club=dict(name=club["name"], country=club["country"], stadium=club["stadium"], ticketPrice=S["ticketPrice"]),
-                summary=dict(trophyCount=len(S["trophies"]), recordTopScorer=top["name"], recordTopScorerGoals=top["careerGoals"] + top["goals"],
-                             mostAppearancesPlayer=apps["name"], mostAppearances=apps["careerAppearances"] + apps["appearances"],
+                summary=dict(trophyCount=len(S["trophies"]), recordTopScorer=top[0], recordTopScorerGoals=top[1],
+                             mostAppearancesPlayer=apps[0], mostAppearances=apps[1],
                              highestLeagueFinish=min(finishes), longestWinningStreak=S["streak"]["bestWin"],
                              longestUnbeatenStreak=S["streak"]["bestUnbeaten"], seasonTopScorer=season_top["name"],
                              seasonTopScorerGoals=season_top["goals"]))
@@ -1266,8 +1275,8 @@ def records(_):
                 biggestDefeat=show(best([r for r in res if margin(r) < 0], lambda r: -margin(r))),
                 highestScoringMatch=show(best(res, lambda r: r["hg"] + r["ag"])),
                 longestWinningStreak=hub["longestWinningStreak"], longestUnbeatenStreak=hub["longestUnbeatenStreak"],
-                totalTrophies=len(S["trophies"]), topScorer=top["name"], topScorerGoals=hub["recordTopScorerGoals"],
-                mostAppearancesPlayer=apps["name"], mostAppearances=hub["mostAppearances"], seasonTopScorer=season_top["name"],
+                totalTrophies=len(S["trophies"]), topScorer=top[0], topScorerGoals=hub["recordTopScorerGoals"],
+                mostAppearancesPlayer=apps[0], mostAppearances=hub["mostAppearances"], seasonTopScorer=season_top["name"],
                 seasonTopScorerGoals=season_top["goals"], seasonMostAssistsPlayer=assists["name"], seasonMostAssists=assists["assists"],
                 seasonMostCleanSheetsPlayer=sheets["name"], seasonMostCleanSheets=sheets["cleanSheets"],
                 seasonHighestAttendance=S["highestAttendance"])
@@ -1344,7 +1353,10 @@ def handle(line):
     if action is None:
         return {"ok": False, "error": f"Unknown action: {request.get('action')}", "requestId": rid}
     try:
-        return {"ok": True, "data": action(request.get("payload") or {}), "requestId": rid}
+        data = action(request.get("payload") or {})
+        if S is not None and not request["action"].startswith("get"):
+            save()  # the game saves itself as you play
+        return {"ok": True, "data": data, "requestId": rid}
     except (GameError, ValueError, TypeError) as e:
         return {"ok": False, "error": str(e), "requestId": rid}
 
