@@ -193,6 +193,7 @@ def start_career(country, club_id, new_club=None):
     new_season_setup()
     auto_select()
     message("Welcome to " + club["name"], f"The board welcomes you as manager of {club['name']}. Good luck in the {league_name()}.", "Board")
+    save()
     return {"dashboard": dashboard()}
 
 
@@ -807,8 +808,7 @@ def save():
 
 
 def save_game(_):
-    save()
-    return {"message": "Career saved."}
+    return {"message": "Career saved."}  # needs() saves after every change
 
 
 def load():
@@ -1303,10 +1303,13 @@ def clear_forced(_):
     return {"message": "Forced score cleared. Matches play out normally."}
 
 
-def needs(fn):
+def needs(fn, saves):
     def run(payload):
         need_career()
-        return fn(payload)
+        result = fn(payload)
+        if saves:
+            save()  # the game saves itself as you play
+        return result
     return run
 
 
@@ -1318,7 +1321,7 @@ ACTIONS = {
     "getCountries": countries, "getClubs": clubs_of_country, "takeOverClub": take_over, "createClub": create_club,
     "loadCurrentGame": lambda _: load(),
 }
-ACTIONS.update({name: needs(fn) for name, fn in {
+ACTIONS.update({name: needs(fn, not name.startswith("get")) for name, fn in {
     "getDashboard": lambda _: dashboard(), "advanceWeek": lambda _: advance_week(), "triggerSeasonEnd": lambda _: season_end(),
     "getSeasonSummary": lambda _: season_end(), "startNewSeason": lambda _: start_new_season(),
     "saveGame": save_game,
@@ -1353,10 +1356,7 @@ def handle(line):
     if action is None:
         return {"ok": False, "error": f"Unknown action: {request.get('action')}", "requestId": rid}
     try:
-        data = action(request.get("payload") or {})
-        if S is not None and not request["action"].startswith("get"):
-            save()  # the game saves itself as you play
-        return {"ok": True, "data": data, "requestId": rid}
+        return {"ok": True, "data": action(request.get("payload") or {}), "requestId": rid}
     except (GameError, ValueError, TypeError) as e:
         return {"ok": False, "error": str(e), "requestId": rid}
 
