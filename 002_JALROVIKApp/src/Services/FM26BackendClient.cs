@@ -4,6 +4,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 
 using JALROVIK.App.Models;
@@ -14,6 +15,7 @@ public sealed class BackendHostClient : IDisposable
 {
     private readonly string _baseDirectory;
     private readonly object _sync = new();
+    private readonly SemaphoreSlim _startGate = new(1, 1);
     private Process? _process;
     private StreamWriter? _stdin;
     private StreamReader? _stdout;
@@ -107,16 +109,30 @@ public sealed class BackendHostClient : IDisposable
         var timeout = Task.Delay(TimeSpan.FromSeconds(8));
         var completed = await Task.WhenAny(readyTask, timeout);
         if (completed != readyTask)
+        {
+            Dispose();
             throw new InvalidOperationException(("Backend host startup timed out." + Environment.NewLine + _stderrBuffer).Trim());
+        }
 
         var readyLine = await readyTask;
         if (string.IsNullOrWhiteSpace(readyLine) || !readyLine.Contains("ready", StringComparison.OrdinalIgnoreCase))
+        {
+            Dispose();
             throw new InvalidOperationException(("Backend host failed to start." + Environment.NewLine + _stderrBuffer).Trim());
+        }
     }
 
     public async Task<T> InvokeAsync<T>(string action, object? payload = null) where T : new()
     {
-        await EnsureStartedAsync();
+        await _startGate.WaitAsync();
+        try
+        {
+            await EnsureStartedAsync();
+        }
+        finally
+        {
+            _startGate.Release();
+        }
 
         var requestId = Guid.NewGuid().ToString("N");
         var request = new
@@ -129,20 +145,30 @@ public sealed class BackendHostClient : IDisposable
         var json = JsonConvert.SerializeObject(request);
         string? line = null;
 
-        lock (_sync)
+        // The exchange runs off the caller's thread; a backend that never answers is ended so the next call starts it again.
+        var exchange = Task.Run(() =>
         {
-            _stdin!.WriteLine(json);
-            _stdin.Flush();
-
-            line = _stdout!.ReadLine();
-            while (line is not null)
+            lock (_sync)
             {
-                var trimmed = line.TrimStart();
-                if (trimmed.StartsWith("{") || trimmed.StartsWith("["))
-                    break;
-                line = _stdout.ReadLine();
+                _stdin!.WriteLine(json);
+                _stdin.Flush();
+
+                line = _stdout!.ReadLine();
+                while (line is not null)
+                {
+                    var trimmed = line.TrimStart();
+                    if (trimmed.StartsWith("{") || trimmed.StartsWith("["))
+                        break;
+                    line = _stdout.ReadLine();
+                }
             }
+        });
+        if (await Task.WhenAny(exchange, Task.Delay(TimeSpan.FromMinutes(2))) != exchange)
+        {
+            Dispose();
+            throw new InvalidOperationException(("Backend host did not answer " + action + "." + Environment.NewLine + _stderrBuffer).Trim());
         }
+        await exchange;
 
         if (string.IsNullOrWhiteSpace(line))
         {
@@ -176,5 +202,6 @@ public sealed class BackendHostClient : IDisposable
         catch
         {
         }
+        _process = null;
     }
 }

@@ -178,4 +178,26 @@ public sealed class BackendHostClientTests
             Directory.Move(aside, folder);
         }
     }
+
+    [Fact]
+    public async Task Calls_made_while_the_backend_starts_wait_for_it_and_a_backend_that_never_got_ready_is_not_reused()
+    {
+        using (var backend = new BackendHostClient())
+            await Task.WhenAll(backend.InvokeAsync<BootstrapData>("bootstrap"), backend.InvokeAsync<BootstrapData>("bootstrap"));
+
+        var script = Path.Combine(RuntimeExtractor.GetRuntimeRoot(), "backend_host", "app.py");
+        var real = File.ReadAllText(script);
+        using var slow = new BackendHostClient();
+        File.WriteAllText(script, "import time\ntime.sleep(60)\n");
+        try
+        {
+            var error = await Assert.ThrowsAsync<InvalidOperationException>(() => slow.InvokeAsync<JObject>("bootstrap"));
+            Assert.StartsWith("Backend host startup timed out.", error.Message);
+        }
+        finally
+        {
+            File.WriteAllText(script, real);
+        }
+        await slow.InvokeAsync<BootstrapData>("bootstrap");
+    }
 }
