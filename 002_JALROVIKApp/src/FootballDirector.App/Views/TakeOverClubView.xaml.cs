@@ -68,10 +68,11 @@ public sealed partial class TakeOverClubView : UserControl
     {
         if (_loading) return;
         _loading = true;
+        var country = SelectedCountry;
         try
         {
             var res = await _services.Backend.InvokeAsync<ClubsResponse>("getClubs",
-                new { country = SelectedCountry, packId = _packId });
+                new { country, packId = _packId });
             _divisions = res.Divisions;
             LeagueListBox.Items.Clear();
             foreach (var d in _divisions)
@@ -94,6 +95,8 @@ public sealed partial class TakeOverClubView : UserControl
         {
             _loading = false;
         }
+        // A country picked while this load ran gets its own load now.
+        if (country != SelectedCountry) await LoadLeaguesAsync();
     }
 
     DivisionClubs? SelectedDivision

@@ -42,6 +42,10 @@ namespace JALROVIK.App.Views
                 _currentPage = 0;
                 await LoadMarketAsync();
             }
+            catch (Exception ex)
+            {
+                Announce.SetLiveText(StatusText, "Could not load the transfer market: " + ex.Message);
+            }
             finally
             {
                 _suspendEvents = false;
@@ -358,6 +362,7 @@ namespace JALROVIK.App.Views
                 ListHelpers.SelectIndexSafe(SortCombo, 0);
                 SearchTextBox.Text = string.Empty;
                 _currentPage = 0;
+                await LoadMarketAsync();
             }
             catch (Exception ex)
             {
@@ -367,8 +372,6 @@ namespace JALROVIK.App.Views
             {
                 _suspendEvents = false;
             }
-
-            await LoadMarketAsync();
         }
 
         private void PlayersList_SelectionChanged(object sender, SelectionChangedEventArgs e)

@@ -86,11 +86,11 @@ public partial class HalftimeSubstitutionsView : UserControl
                 string? prevInId = GetSelectedId(inCombo);
 
                 var availableOut = onPitch
-                    .Where(p => !usedOutIds.Contains(p.Id) || p.Id == prevOutId)
+                    .Where(p => !usedOutIds.Contains(p.Id))
                     .ToList();
 
                 var availableIn = offPitch
-                    .Where(p => !usedInIds.Contains(p.Id) || p.Id == prevInId)
+                    .Where(p => !usedInIds.Contains(p.Id))
                     .ToList();
 
                 RebuildSingleCombo(outCombo, availableOut, prevOutId, "— no substitution —");
