@@ -140,18 +140,18 @@ internal sealed class SetupForm : Form
             {
                 new Installer().Install(options, fraction =>
                 {
-                    int tenths = (int)Math.Truncate(fraction * 1000);
-                    if (tenths == lastReported)
+                    int thousandths = (int)Math.Truncate(fraction * 1000);
+                    if (thousandths == lastReported)
                     {
                         return;
                     }
-                    lastReported = tenths;
+                    lastReported = thousandths;
                     BeginInvoke(new Action(() =>
                     {
-                        _progress.Value = Math.Min(_progress.Maximum, tenths);
+                        _progress.Value = Math.Min(_progress.Maximum, thousandths);
                         // Only speak progress every ten per cent so it does not interrupt what
                         // the reader is doing.
-                        int percent = tenths / 10;
+                        int percent = thousandths / 10;
                         if (percent % 10 == 0 && percent > 0)
                         {
                             Say($"{percent} per cent.", andProgress: true);
@@ -201,8 +201,7 @@ internal sealed class SetupForm : Form
     private void Say(string text, bool andProgress = false)
     {
         _status.Text = text;
-        string announcement = text;
-        _status.AccessibleDescription = announcement;
+        _status.AccessibleDescription = text;
         Program.RaiseLiveRegionChanged(_status);
     }
 
