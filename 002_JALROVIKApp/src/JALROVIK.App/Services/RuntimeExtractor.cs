@@ -82,7 +82,7 @@ public static class RuntimeExtractor
             }
 
             // The embedded interpreter is a zip, not a loose runtime file: it ships as one stream
-            // and is inflated into a self-contained python/ folder that backend.js finds and the .pth
+            // and is inflated into a self-contained python/ folder that BackendHostClient finds and the .pth
             // shim makes `import jalrovik_paths` resolve. Treating it as a plain file would leave the
             // interpreter locked inside a zip it can't execute from.
             if (resName == PythonEmbedResource)

@@ -99,13 +99,13 @@ public sealed partial class MainGameMenuView : UserControl
             NextWeekButton.IsEnabled = false;
             SummaryText.Text = "Advancing...";
 
-            var d0 = _services.Session.ActiveDashboard;
-            if (d0 == null || string.IsNullOrWhiteSpace(d0.Club?.Name))
+            var dashboard = _services.Session.ActiveDashboard;
+            if (dashboard == null || string.IsNullOrWhiteSpace(dashboard.Club?.Name))
             {
-                d0 = await _services.Backend.InvokeAsync<DashboardData>("getDashboard");
-                _services.Session.ActiveDashboard = d0;
+                dashboard = await _services.Backend.InvokeAsync<DashboardData>("getDashboard");
+                _services.Session.ActiveDashboard = dashboard;
             }
-            if (d0 != null && d0.League.Week > d0.League.TotalWeeks)
+            if (dashboard != null && dashboard.League.Week > dashboard.League.TotalWeeks)
             {
                 await _services.Backend.InvokeAsync<object>("triggerSeasonEnd");
                 NextWeekButton.IsEnabled = true;

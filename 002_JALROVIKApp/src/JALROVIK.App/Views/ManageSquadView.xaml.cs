@@ -98,15 +98,15 @@ public partial class ManageSquadView : UserControl
     private static void UpdateCheckBoxAccessibility(CheckBox cb, SquadPlayerItem player)
     {
         var cleanSheets = IsGoalkeeper(player) ? $", clean sheets {player.CleanSheets}" : string.Empty;
-        var prefix = cb.IsChecked == true
+        var accessibleName = cb.IsChecked == true
             ? $"Selected for starting eleven. {player.Name}, {player.Position}, overall {player.Overall}, age {player.Age}, goals {player.Goals}, assists {player.Assists}{cleanSheets}, {player.StatusLabel}"
             : $"Not in starting eleven. {player.Name}, {player.Position}, overall {player.Overall}, age {player.Age}, goals {player.Goals}, assists {player.Assists}{cleanSheets}, {player.StatusLabel}";
         if (!string.IsNullOrEmpty(player.Morale))
         {
-            prefix += ", morale " + player.Morale;
+            accessibleName += ", morale " + player.Morale;
         }
 
-        AutomationProperties.SetName(cb, prefix);
+        AutomationProperties.SetName(cb, accessibleName);
     }
 
     private void PlayerCheckBox_Toggled(object sender, RoutedEventArgs e)

@@ -330,16 +330,16 @@ public partial class MultiplayerView : UserControl
 
         string home = payload["host_club"]?.ToString() ?? "Home";
         string away = payload["guest_club"]?.ToString() ?? "Away";
-        int hs = payload["home_score"]?.Value<int>() ?? 0;
-        int aS = payload["away_score"]?.Value<int>() ?? 0;
+        int homeScore = payload["home_score"]?.Value<int>() ?? 0;
+        int awayScore = payload["away_score"]?.Value<int>() ?? 0;
 
         // Parse events if available
         var eventsArray = payload["events"] as JArray;
         if (eventsArray == null || eventsArray.Count == 0)
         {
             // Fallback: no events — show the final score only
-            AppendLine($"Match Result: {home} {hs} - {aS} {away}");
-            ScoreText.Text = $"{home}  {hs} - {aS}  {away}";
+            AppendLine($"Match Result: {home} {homeScore} - {awayScore} {away}");
+            ScoreText.Text = $"{home}  {homeScore} - {awayScore}  {away}";
             ScoreText.Visibility = Visibility.Visible;
             FlushCommentary();
             return;
@@ -364,8 +364,8 @@ public partial class MultiplayerView : UserControl
         {
             HomeClub = home,
             AwayClub = away,
-            HomeGoals = hs,
-            AwayGoals = aS,
+            HomeGoals = homeScore,
+            AwayGoals = awayScore,
             Events = events
         };
 

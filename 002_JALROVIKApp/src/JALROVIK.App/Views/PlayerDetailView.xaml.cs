@@ -115,33 +115,33 @@ public partial class PlayerDetailView : UserControl
         AvailabilityText.Text = "Availability: " + _player.StatusLabel;
 
         // Build comprehensive spoken summary including awards
-        var ct = new System.Text.StringBuilder();
-        ct.Append($"{_player.Name}. ");
-        ct.Append($"Position: {_player.Position}. ");
-        ct.Append($"Age: {_player.Age}. ");
-        ct.Append($"Overall: {_player.Overall}. ");
-        ct.Append($"Potential: {_player.Potential}. ");
-        ct.Append($"Value: {currencySymbol}{_player.Value}. ");
-        ct.Append($"This season: {_player.Appearances} appearances, {_player.Goals} goals, {_player.Assists} assists");
+        var summary = new System.Text.StringBuilder();
+        summary.Append($"{_player.Name}. ");
+        summary.Append($"Position: {_player.Position}. ");
+        summary.Append($"Age: {_player.Age}. ");
+        summary.Append($"Overall: {_player.Overall}. ");
+        summary.Append($"Potential: {_player.Potential}. ");
+        summary.Append($"Value: {currencySymbol}{_player.Value}. ");
+        summary.Append($"This season: {_player.Appearances} appearances, {_player.Goals} goals, {_player.Assists} assists");
         if (isGoalkeeper)
         {
-            ct.Append($", {_player.CleanSheets} clean sheets");
+            summary.Append($", {_player.CleanSheets} clean sheets");
         }
-        ct.Append($". Yellow cards: {_player.YellowCards}. Red cards: {_player.RedCards}. ");
-        ct.Append($"Club career: {_player.CareerAppearances} appearances, {_player.CareerGoals} goals, {_player.CareerAssists} assists");
+        summary.Append($". Yellow cards: {_player.YellowCards}. Red cards: {_player.RedCards}. ");
+        summary.Append($"Club career: {_player.CareerAppearances} appearances, {_player.CareerGoals} goals, {_player.CareerAssists} assists");
         if (isGoalkeeper)
         {
-            ct.Append($", {_player.CareerCleanSheets} clean sheets");
+            summary.Append($", {_player.CareerCleanSheets} clean sheets");
         }
-        ct.Append($". Wage: {currencySymbol}{_player.Wage} per week. ");
-        ct.Append($"Contract: {_player.ContractYears} years remaining. ");
-        ct.Append($"Morale: {(string.IsNullOrEmpty(_player.Morale) ? "Unknown" : _player.Morale)}. ");
-        ct.Append($"Availability: {_player.StatusLabel}.");
+        summary.Append($". Wage: {currencySymbol}{_player.Wage} per week. ");
+        summary.Append($"Contract: {_player.ContractYears} years remaining. ");
+        summary.Append($"Morale: {(string.IsNullOrEmpty(_player.Morale) ? "Unknown" : _player.Morale)}. ");
+        summary.Append($"Availability: {_player.StatusLabel}.");
         if (_player.Awards != null && _player.Awards.Count > 0)
         {
-            ct.Append($" Awards: {string.Join("; ", _player.Awards)}.");
+            summary.Append($" Awards: {string.Join("; ", _player.Awards)}.");
         }
-        PlayerSummaryText.Text = ct.ToString();
+        PlayerSummaryText.Text = summary.ToString();
     }
 
     private void UserControl_Loaded(object sender, RoutedEventArgs e)
