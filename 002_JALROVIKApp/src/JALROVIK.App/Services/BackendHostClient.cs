@@ -71,14 +71,13 @@ public sealed class BackendHostClient : IDisposable
         if (!File.Exists(scriptPath))
             throw new InvalidOperationException($"Backend not found at {Path.Combine(_runtimeRoot, "backend_host")} (looked for app.pyc and app.py)");
 
-        var fileName = python;
         var arguments = Path.GetFileName(python) == "py"
             ? $"-3 \"{scriptPath}\""
             : $"\"{scriptPath}\"";
 
         var startInfo = new ProcessStartInfo
         {
-            FileName = fileName,
+            FileName = python,
             Arguments = arguments,
             WorkingDirectory = _runtimeRoot,
             RedirectStandardInput = true,

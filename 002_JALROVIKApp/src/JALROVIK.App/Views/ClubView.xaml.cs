@@ -33,12 +33,11 @@ public sealed partial class ClubView : UserControl
             infoLines.Add($"Most appearances: {d.summary.mostAppearancesPlayer} with {d.summary.mostAppearances} matches");
             infoLines.Add($"Highest league finish: {d.summary.highestLeagueFinish}");
 
-            var lines = infoLines;
-            ClubInfoList.ItemsSource = lines;
-            if (lines.Count > 0)
+            ClubInfoList.ItemsSource = infoLines;
+            if (infoLines.Count > 0)
             {
                 ListHelpers.SelectAndFocusIndex(ClubInfoList, 0);
-                DetailText.Text = lines[0];
+                DetailText.Text = infoLines[0];
             }
             Announce.SetLiveText(StatusText, string.Empty);
         }

@@ -124,7 +124,7 @@ public partial class MatchDayView : UserControl
             _phase = Phase.FirstHalfLive;
             UpdateButtons();
             Crowd.StartBed(CrowdSize());
-            Crowd.Play("referee_whistle"); // kick off whistle
+            Crowd.Play(Crowd.Whistle); // kick off whistle
             StartLiveCommentary(_firstHalfResult.Events, PauseForHalftime);
         }
         catch (Exception ex)
@@ -227,7 +227,7 @@ public partial class MatchDayView : UserControl
         Announce.SetLiveText(StatusText, "Half time! You can now make substitutions.");
         // Crowd noise dies at the half; whistle for the interval
         Crowd.StopBed();
-        Crowd.Play("referee_whistle");
+        Crowd.Play(Crowd.Whistle);
 
         // Announce halftime state for screen readers & users
         Announce.SetLiveText(LiveEventText, string.Empty);
@@ -247,8 +247,7 @@ public partial class MatchDayView : UserControl
 
         try
         {
-            object args = new PlaySecondHalfRequest { Substitutions = subs };
-            _matchResult = await _services.Backend.InvokeAsync<PlayMatchDayResponse>("playSecondHalf", args);
+            _matchResult = await _services.Backend.InvokeAsync<PlayMatchDayResponse>("playSecondHalf", new PlaySecondHalfRequest { Substitutions = subs });
             _services.Session.ActiveDashboard = _matchResult.Dashboard;
 
             var match = _matchResult.Match;
@@ -264,7 +263,7 @@ public partial class MatchDayView : UserControl
                 events.Add(new MatchEventItem { Commentary = "No notable second half events." });
 
             Crowd.StartBed(CrowdSize());
-            Crowd.Play("referee_whistle"); // second half restarts with a whistle
+            Crowd.Play(Crowd.Whistle); // second half restarts with a whistle
             StartLiveCommentary(events, FinishSecondHalfCommentary);
         }
         catch (Exception ex)
@@ -277,14 +276,14 @@ public partial class MatchDayView : UserControl
     {
         // Full time: whistle, and the crowd's verdict on a win or a loss.
         Crowd.StopBed();
-        Crowd.Play("referee_whistle");
+        Crowd.Play(Crowd.Whistle);
         var m = _matchResult?.Match;
         if (m != null)
         {
             int ourGoals = IsOurs(m.HomeTeam) ? m.HomeGoals : m.AwayGoals;
             int theirGoals = IsOurs(m.HomeTeam) ? m.AwayGoals : m.HomeGoals;
-            if (ourGoals > theirGoals) Crowd.Play("crowd_applause");
-            else if (ourGoals < theirGoals) Crowd.Play("crowd_groan");
+            if (ourGoals > theirGoals) Crowd.Play(Crowd.Applause);
+            else if (ourGoals < theirGoals) Crowd.Play(Crowd.Groan);
         }
 
         _phase = Phase.YourResult;

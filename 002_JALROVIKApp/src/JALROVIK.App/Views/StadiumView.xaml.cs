@@ -228,12 +228,12 @@ public partial class StadiumView : UserControl
 
         try
         {
-            var variableType = _rows.Find(r => r.IsCapacity && r.ActionType == type);
+            var capacityRow = _rows.Find(r => r.IsCapacity && r.ActionType == type);
             var result = await _services.Backend.InvokeAsync<InfrastructureUpgradeResponse>(
                 "upgradeInfrastructure",
-                variableType is null
-                    ? (object)new { type }
-                    : (object)new { type, targetCapacity = variableType.Info.NextLevel });
+                capacityRow is null
+                    ? new { type }
+                    : new { type, targetCapacity = capacityRow.Info.NextLevel });
             await LoadInfrastructureAsync(result.Message);
         }
         catch (Exception ex)

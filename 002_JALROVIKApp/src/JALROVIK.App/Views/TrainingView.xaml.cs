@@ -31,7 +31,7 @@ public sealed partial class TrainingView : UserControl
     {
         try
         {
-            var data = await _services.Backend.InvokeAsync<JObject>("getTrainingOverview") as JObject;
+            var data = await _services.Backend.InvokeAsync<JObject>("getTrainingOverview");
             if (data == null) return;
 
             string teamFocus    = data["teamFocus"]?.ToString()    ?? "General";
@@ -121,7 +121,7 @@ public sealed partial class TrainingView : UserControl
         string focus = (TeamFocusCombo.SelectedItem as ComboBoxItem)?.Tag?.ToString() ?? "general";
         try
         {
-            var r = await _services.Backend.InvokeAsync<JObject>("setTeamTraining", new { focus }) as JObject;
+            var r = await _services.Backend.InvokeAsync<JObject>("setTeamTraining", new { focus });
             Announce.SetLiveText(StatusText, r?["message"]?.ToString() ?? "Team training updated.");
             await LoadTrainingData();
         }
@@ -140,7 +140,7 @@ public sealed partial class TrainingView : UserControl
         string focus    = (IndividualFocusCombo.SelectedItem as ComboBoxItem)?.Tag?.ToString() ?? "";
         try
         {
-            var r = await _services.Backend.InvokeAsync<JObject>("setIndividualTraining", new { playerId, focus }) as JObject;
+            var r = await _services.Backend.InvokeAsync<JObject>("setIndividualTraining", new { playerId, focus });
             Announce.SetLiveText(StatusText, r?["message"]?.ToString() ?? "Individual training updated.");
             await LoadTrainingData();
             RestoreListPosition(idx);
@@ -154,7 +154,7 @@ public sealed partial class TrainingView : UserControl
         int idx = PlayersList.SelectedIndex;
         try
         {
-            var r = await _services.Backend.InvokeAsync<JObject>("setAllIndividualTraining", new { focus }) as JObject;
+            var r = await _services.Backend.InvokeAsync<JObject>("setAllIndividualTraining", new { focus });
             Announce.SetLiveText(StatusText, r?["message"]?.ToString() ?? "Individual training updated for all players.");
             await LoadTrainingData();
             RestoreListPosition(idx);
