@@ -235,8 +235,8 @@ public partial class MatchDayView : UserControl
 
         // Hand control to the dedicated halftime substitutions screen. We regain
         // control through the callback once the user confirms their changes.
-        var subs = new HalftimeSubstitutionsView(_services, _firstHalfResult, OnHalftimeSubstitutionsConfirmed);
-        _services.Navigation.Navigate(subs, true);
+        var substitutionsView = new HalftimeSubstitutionsView(_services, _firstHalfResult, OnHalftimeSubstitutionsConfirmed);
+        _services.Navigation.Navigate(substitutionsView, true);
     }
 
     private async void OnHalftimeSubstitutionsConfirmed(List<HalftimeSubstitution> subs)

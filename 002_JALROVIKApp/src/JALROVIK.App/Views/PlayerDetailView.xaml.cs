@@ -187,8 +187,8 @@ public partial class PlayerDetailView : UserControl
                 int currentExpiryYear;
                 if (int.TryParse(_player.ContractExpirySeason, out currentExpiryYear))
                 {
-                    int years = currentExpiryYear - _player.ContractYears;
-                    _player.ContractExpirySeason = (years + contractYears).ToString();
+                    int currentSeason = currentExpiryYear - _player.ContractYears;
+                    _player.ContractExpirySeason = (currentSeason + contractYears).ToString();
                 }
 
                 _player.Wage = wageOffer;

@@ -35,19 +35,19 @@ public sealed partial class TrainingView : UserControl
             if (data == null) return;
 
             string teamFocus    = data["teamFocus"]?.ToString()    ?? "General";
-            int    facilityLevel = (int?)data["facilityLevel"]    ?? 1;
+            int    trainingLevel = (int?)data["facilityLevel"]    ?? 1;
             int    medicalLevel  = (int?)data["medicalLevel"]     ?? 1;
             int    scienceLevel  = (int?)data["scienceLevel"]     ?? 1;
-            int    trainingLevel = (int?)data["trainingGroundLevel"] ?? 1;
+            int    groundLevel   = (int?)data["trainingGroundLevel"] ?? 1;
             int    youthLevel    = (int?)data["youthAcademyLevel"]   ?? 1;
             int    recruitLevel  = (int?)data["youthRecruitmentLevel"] ?? 1;
             int    scoutLevel    = (int?)data["youthScoutingLevel"]   ?? 1;
 
             OverviewText.Text = $"Team focus: {teamFocus}. " +
-                                $"Training level: {facilityLevel}. " +
+                                $"Training level: {trainingLevel}. " +
                                 $"Medical: {medicalLevel}. " +
                                 $"Sports science: {scienceLevel}. " +
-                                $"Training ground: {trainingLevel}. " +
+                                $"Training ground: {groundLevel}. " +
                                 $"Youth academy: {youthLevel}. " +
                                 $"Youth recruitment: {recruitLevel}. " +
                                 $"Youth scouting: {scoutLevel}.";
