@@ -69,7 +69,7 @@ public sealed partial class TrainingView : UserControl
             if (_players != null)
             {
                 PlayersList.ItemsSource = _players
-                    .Select((JToken p) =>
+                    .Select(p =>
                     {
                         string focus   = p["individualFocus"]?.ToString() ?? "None";
                         bool   injured = (bool?)p["injured"] ?? false;
