@@ -6,7 +6,7 @@ public static class Numbers
 {
     // The club's currency symbol — set by SessionState from the backend, so every
     // budget, wage, fee and ticket figure shows the right money for the club's country.
-    public static string DefaultSymbol { get; set; } = "£";
+    public static string DefaultSymbol { get; set; } = Pound;
     private const string Pound = "£";
 
     public static string Money(long amount, string? symbol = null)
@@ -48,7 +48,7 @@ public static class Numbers
 
     private static string CurrencyWord(string symbol) => symbol switch
     {
-        "£" => "pounds",
+        Pound => "pounds",
         "€" => "euros",
         "$" => "dollars",
         _ => symbol,
