@@ -181,9 +181,9 @@ public sealed class CloudService
 
 public class CloudSaveInfo
 {
-    [Newtonsoft.Json.JsonProperty("save_name")]
+    [JsonProperty("save_name")]
     public string SaveName { get; set; } = string.Empty;
-    [Newtonsoft.Json.JsonProperty("updated_at")]
+    [JsonProperty("updated_at")]
     public string UpdatedAt { get; set; } = string.Empty;
     public override string ToString() =>
         string.IsNullOrWhiteSpace(UpdatedAt) ? SaveName : $"{SaveName}  |  Last saved: {UpdatedAt}";

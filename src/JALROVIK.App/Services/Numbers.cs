@@ -35,15 +35,15 @@ public static class Numbers
         if (value >= 1_000_000_000L) return Trim(value / 1_000_000_000.0) + " billion";
         if (value >= 1_000_000L) return Trim(value / 1_000_000.0) + " million";
         if (value >= 10_000L) return Trim(value / 1_000.0) + " thousand";
-        return value.ToString(System.Globalization.CultureInfo.InvariantCulture);
+        return value.ToString(CultureInfo.InvariantCulture);
     }
 
     private static string Trim(double value)
     {
         var rounded = Math.Round(value, 1);
         return rounded == Math.Floor(rounded)
-            ? ((long)rounded).ToString(System.Globalization.CultureInfo.InvariantCulture)
-            : rounded.ToString("0.#", System.Globalization.CultureInfo.InvariantCulture);
+            ? ((long)rounded).ToString(CultureInfo.InvariantCulture)
+            : rounded.ToString("0.#", CultureInfo.InvariantCulture);
     }
 
     private static string CurrencyWord(string symbol) => symbol switch

@@ -7,7 +7,7 @@ using JALROVIK.App.Models;
 public sealed class SessionState
 {
     private static readonly string SessionFilePath =
-        System.IO.Path.Combine(
+        Path.Combine(
             Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),
             "JALROVIK.Native",
             "session.json");
@@ -93,7 +93,7 @@ public sealed class SessionState
             if (data.MatchSpeedSeconds is 3 or 10 or 22 or 30) MatchSpeedSeconds = data.MatchSpeedSeconds;
             if (data.CrowdVolume is >= 0 and <= 100) CrowdVolume = data.CrowdVolume;
             // Apply the restored crowd volume to the match-day crowd.
-            Services.Crowd.Volume = CrowdVolume / 100.0;
+            Crowd.Volume = CrowdVolume / 100.0;
         }
         catch { /* corrupt file — start fresh */ }
     }

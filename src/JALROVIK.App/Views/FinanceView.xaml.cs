@@ -194,7 +194,7 @@ public partial class FinanceView : UserControl
         await LoadAsync("Finance updated.");
     }
 
-    private void FinanceList_SelectionChanged(object sender, Microsoft.UI.Xaml.Controls.SelectionChangedEventArgs e)
+    private void FinanceList_SelectionChanged(object sender, SelectionChangedEventArgs e)
     {
         if (_refreshing)
         {

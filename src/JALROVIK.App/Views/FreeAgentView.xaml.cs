@@ -71,7 +71,7 @@ public partial class FreeAgentView : UserControl
 
     private void WageOfferBox_KeyDown(object sender, KeyRoutedEventArgs e)
     {
-        if (e.Key == Windows.System.VirtualKey.Enter && OfferContractButton.IsEnabled)
+        if (e.Key == VirtualKey.Enter && OfferContractButton.IsEnabled)
         {
             OfferContractButton_Click(OfferContractButton, new Microsoft.UI.Xaml.RoutedEventArgs());
             e.Handled = true;

@@ -33,7 +33,7 @@ public sealed partial class LeagueTableView : UserControl
             {
                 var index = Math.Max(0, Math.Min(data.PlayerPosition - 1, _rows.Count - 1));
                 SelectedRowText.Text = _rows[index].RowSummary;
-                JALROVIK.App.Services.ListHelpers.SelectAndFocusIndex(TableList, index);
+                ListHelpers.SelectAndFocusIndex(TableList, index);
                 deferred = true;
             }
         }

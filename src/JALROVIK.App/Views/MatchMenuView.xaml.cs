@@ -50,7 +50,7 @@ namespace JALROVIK.App.Views
                         items.Add($"Squad: only {md.SelectedCount} players selected – use Select Match Day Squad.");
 
                     FixtureInfoList.ItemsSource = items;
-                    if (items.Count > 0) JALROVIK.App.Services.ListHelpers.SelectIndexSafe(FixtureInfoList, 0);
+                    if (items.Count > 0) ListHelpers.SelectIndexSafe(FixtureInfoList, 0);
                 }
                 else
                 {
@@ -65,7 +65,7 @@ namespace JALROVIK.App.Views
                 SummaryText.Text = "Could not load fixture information.";
                 FixtureInfoList.ItemsSource = new[] { ex.Message };
             }
-            SelectSquadButton.Focus(Microsoft.UI.Xaml.FocusState.Programmatic);
+            SelectSquadButton.Focus(FocusState.Programmatic);
         }
 
         private void StartMatchButton_Click(object sender, RoutedEventArgs e)

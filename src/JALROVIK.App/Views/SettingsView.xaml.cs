@@ -37,7 +37,7 @@ public sealed partial class SettingsView : UserControl
             SelectCrowdComboByVolume(_services.Session.CrowdVolume);
             Announce.SetLiveText(StatusText, string.Empty);
         }
-        catch (System.Exception exception)
+        catch (Exception exception)
         {
             Announce.SetLiveText(StatusText, exception.Message);
         }
