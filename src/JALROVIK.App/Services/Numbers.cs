@@ -26,7 +26,7 @@ public static class Numbers
     // so a large figure in a matchday line is said in words.
     public static string Spoken(long value)
     {
-        if (value < 0) return "minus " + Magnitude(System.Math.Abs(value));
+        if (value < 0) return "minus " + Magnitude(Math.Abs(value));
         return Magnitude(value);
     }
 

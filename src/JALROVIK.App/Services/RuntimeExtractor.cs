@@ -54,7 +54,7 @@ public static class RuntimeExtractor
                 }
             }
             catch (System.IO.IOException) { /* corrupt; fall through and re-extract */ }
-            catch (System.UnauthorizedAccessException) { /* retry next run */ }
+            catch (UnauthorizedAccessException) { /* retry next run */ }
         }
 
         // Wipe any stale runtime so an upgrade doesn't keep old pack scripts around.
@@ -68,7 +68,7 @@ public static class RuntimeExtractor
             {
                 // A concurrent process may hold files. Fall through; we'll extract over it.
             }
-            catch (System.UnauthorizedAccessException)
+            catch (UnauthorizedAccessException)
             {
                 // Access denied — will retry on next launch.
             }
@@ -120,7 +120,7 @@ public static class RuntimeExtractor
                 System.IO.Directory.Delete(pythonDir, recursive: true);
             }
             catch (System.IO.IOException) { /* concurrent process holds files */ }
-            catch (System.UnauthorizedAccessException) { /* retry next run */ }
+            catch (UnauthorizedAccessException) { /* retry next run */ }
         }
 
         using var source = asm.GetManifestResourceStream(PythonEmbedResource)
