@@ -124,7 +124,7 @@ public static class RuntimeExtractor
         }
 
         using var source = asm.GetManifestResourceStream(PythonEmbedResource)
-            ?? throw new InvalidOperationException($"Embedded Python interpreter not found.");
+            ?? throw new InvalidOperationException("Embedded Python interpreter not found.");
         var zipPath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), $"jalrovik-python-{Guid.NewGuid():N}.zip");
         try
         {

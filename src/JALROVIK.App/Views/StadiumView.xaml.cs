@@ -45,7 +45,7 @@ public partial class StadiumView : UserControl
         }
         catch (Exception ex)
         {
-            SummaryText.Text = $"Stadium data could not be loaded.";
+            SummaryText.Text = "Stadium data could not be loaded.";
             BudgetText.Text = string.Empty;
             OverviewText.Text = string.Empty;
             SelectedItemTitleText.Text = string.Empty;
