@@ -17,7 +17,7 @@ public static class RuntimeExtractor
         }
 
         var localAppData = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
-        var runtimeDir = System.IO.Path.Combine(localAppData, "JALROVIK", "runtime");
+        var runtimeDir = Path.Combine(localAppData, "JALROVIK", "runtime");
         ExtractIfNeeded(runtimeDir);
         _runtimeRoot = runtimeDir;
         return _runtimeRoot;
@@ -43,28 +43,28 @@ public static class RuntimeExtractor
         var version = asm.GetCustomAttribute<AssemblyInformationalVersionAttribute>()?.InformationalVersion
             ?? asm.GetName().Version?.ToString() ?? "0.0.0";
 
-        var versionFile = System.IO.Path.Combine(runtimeDir, ".version");
-        if (System.IO.Directory.Exists(runtimeDir) && System.IO.File.Exists(versionFile))
+        var versionFile = Path.Combine(runtimeDir, ".version");
+        if (Directory.Exists(runtimeDir) && File.Exists(versionFile))
         {
             try
             {
-                if (System.IO.File.ReadAllText(versionFile).Trim() == version)
+                if (File.ReadAllText(versionFile).Trim() == version)
                 {
                     return; // Already extracted at this version — skip.
                 }
             }
-            catch (System.IO.IOException) { /* corrupt; fall through and re-extract */ }
+            catch (IOException) { /* corrupt; fall through and re-extract */ }
             catch (UnauthorizedAccessException) { /* retry next run */ }
         }
 
         // Wipe any stale runtime so an upgrade doesn't keep old pack scripts around.
-        if (System.IO.Directory.Exists(runtimeDir))
+        if (Directory.Exists(runtimeDir))
         {
             try
             {
-                System.IO.Directory.Delete(runtimeDir, recursive: true);
+                Directory.Delete(runtimeDir, recursive: true);
             }
-            catch (System.IO.IOException)
+            catch (IOException)
             {
                 // A concurrent process may hold files. Fall through; we'll extract over it.
             }
@@ -91,13 +91,13 @@ public static class RuntimeExtractor
                 continue;
             }
 
-            var relativePath = resName.Substring("runtime/".Length).Replace('/', System.IO.Path.DirectorySeparatorChar);
-            var targetPath = System.IO.Path.Combine(runtimeDir, relativePath);
+            var relativePath = resName.Substring("runtime/".Length).Replace('/', Path.DirectorySeparatorChar);
+            var targetPath = Path.Combine(runtimeDir, relativePath);
             try
             {
-                System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(targetPath)!);
+                Directory.CreateDirectory(Path.GetDirectoryName(targetPath)!);
                 using var source = asm.GetManifestResourceStream(resName) ?? throw new InvalidOperationException($"Embedded resource not found: {resName}");
-                using var target = new System.IO.FileStream(targetPath, System.IO.FileMode.Create, System.IO.FileAccess.Write);
+                using var target = new FileStream(targetPath, FileMode.Create, FileAccess.Write);
                 source.CopyTo(target);
             }
             catch (Exception e)
@@ -106,29 +106,29 @@ public static class RuntimeExtractor
             }
         }
 
-        System.IO.File.WriteAllText(versionFile, version);
+        File.WriteAllText(versionFile, version);
     }
 
     /// <summary>Extracts the embedded Python interpreter zip into a python/ folder under runtimeDir.</summary>
     private static void ExtractPythonInterpreter(Assembly asm, string runtimeDir)
     {
-        var pythonDir = System.IO.Path.Combine(runtimeDir, "python");
-        if (System.IO.Directory.Exists(pythonDir))
+        var pythonDir = Path.Combine(runtimeDir, "python");
+        if (Directory.Exists(pythonDir))
         {
             try
             {
-                System.IO.Directory.Delete(pythonDir, recursive: true);
+                Directory.Delete(pythonDir, recursive: true);
             }
-            catch (System.IO.IOException) { /* concurrent process holds files */ }
+            catch (IOException) { /* concurrent process holds files */ }
             catch (UnauthorizedAccessException) { /* retry next run */ }
         }
 
         using var source = asm.GetManifestResourceStream(PythonEmbedResource)
             ?? throw new InvalidOperationException("Embedded Python interpreter not found.");
-        var zipPath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), $"jalrovik-python-{Guid.NewGuid():N}.zip");
+        var zipPath = Path.Combine(Path.GetTempPath(), $"jalrovik-python-{Guid.NewGuid():N}.zip");
         try
         {
-            using (var target = new System.IO.FileStream(zipPath, System.IO.FileMode.Create, System.IO.FileAccess.Write))
+            using (var target = new FileStream(zipPath, FileMode.Create, FileAccess.Write))
             {
                 source.CopyTo(target);
             }
@@ -136,15 +136,15 @@ public static class RuntimeExtractor
         }
         finally
         {
-            try { System.IO.File.Delete(zipPath); } catch { /* best effort */ }
+            try { File.Delete(zipPath); } catch { /* best effort */ }
         }
 
         // The embeddable Windows package ships a python3X._pth file that takes ISOLATED precedence
         // over PYTHONPATH, silently ignoring the .pth shim JALROVIK.App drops in scripts/ that makes
         // `import jalrovik_paths` resolve. Removing it reverts to the normal site-packages search path.
-        foreach (var pthFile in System.IO.Directory.GetFiles(pythonDir, "*._pth"))
+        foreach (var pthFile in Directory.GetFiles(pythonDir, "*._pth"))
         {
-            try { System.IO.File.Delete(pthFile); } catch { /* best effort */ }
+            try { File.Delete(pthFile); } catch { /* best effort */ }
         }
     }
 }
