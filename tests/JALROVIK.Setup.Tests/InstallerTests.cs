@@ -2,10 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Threading;
-using JALROVIK.Setup;
 using Xunit;
 
-namespace Installer.Tests;
+namespace JALROVIK.Setup.Tests;
 
 public sealed class InstallerTests : IDisposable
 {
@@ -13,8 +12,8 @@ public sealed class InstallerTests : IDisposable
 
     public InstallerTests()
     {
-        JALROVIK.Setup.Installer.DesktopDirectory = Path.Combine(_root, "Desktop");
-        JALROVIK.Setup.Installer.StartMenuDirectory = Path.Combine(_root, "Programs");
+        Installer.DesktopDirectory = Path.Combine(_root, "Desktop");
+        Installer.StartMenuDirectory = Path.Combine(_root, "Programs");
     }
 
     public void Dispose()
@@ -28,18 +27,18 @@ public sealed class InstallerTests : IDisposable
     public void Install_unpacks_the_payload_writes_shortcuts_and_records_the_folder()
     {
         var reported = new List<double>();
-        new JALROVIK.Setup.Installer().Install(new InstallOptions(Folder, true, true), reported.Add, CancellationToken.None);
+        new Installer().Install(new InstallOptions(Folder, true, true), reported.Add, CancellationToken.None);
 
         Assert.True(File.Exists(Path.Combine(Folder, "JALROVIK.App.exe")));
         Assert.Equal(4000, new FileInfo(Path.Combine(Folder, "runtime", "backend.txt")).Length);
         Assert.Equal(1.0, reported[reported.Count - 1]);
-        Assert.Equal(JALROVIK.Setup.Installer.PayloadSize(), new FileInfo(Path.Combine(Folder, "runtime", "backend.txt")).Length
+        Assert.Equal(Installer.PayloadSize(), new FileInfo(Path.Combine(Folder, "runtime", "backend.txt")).Length
             + new FileInfo(Path.Combine(Folder, "JALROVIK.App.exe")).Length);
         string shortcut = File.ReadAllText(Path.Combine(_root, "Desktop", "Football Director.url"));
         Assert.Contains("JALROVIK.App.exe", shortcut);
         Assert.True(File.Exists(Path.Combine(_root, "Programs", "Football Director.url")));
-        Assert.Equal(Path.GetFullPath(Folder), JALROVIK.Setup.Installer.InstalledDirectory());
-        JALROVIK.Setup.Installer.Uninstall(null);
+        Assert.Equal(Path.GetFullPath(Folder), Installer.InstalledDirectory());
+        Installer.Uninstall(null);
     }
 
     [Fact]
@@ -50,7 +49,7 @@ public sealed class InstallerTests : IDisposable
         File.WriteAllText(Path.Combine(Folder, "notes.txt"), "the user's");
         using var cancel = new CancellationTokenSource();
         Assert.ThrowsAny<OperationCanceledException>(() =>
-            new JALROVIK.Setup.Installer().Install(new InstallOptions(Folder, true, true), _ => cancel.Cancel(), cancel.Token));
+            new Installer().Install(new InstallOptions(Folder, true, true), _ => cancel.Cancel(), cancel.Token));
 
         Assert.True(File.Exists(Path.Combine(Folder, "JALROVIK.App.exe")));
         Assert.True(File.Exists(Path.Combine(Folder, "notes.txt")));
@@ -61,7 +60,7 @@ public sealed class InstallerTests : IDisposable
     [Fact]
     public void Uninstall_removes_the_games_files_and_shortcuts_but_keeps_the_users_files()
     {
-        new JALROVIK.Setup.Installer().Install(new InstallOptions(Folder, true, true), _ => { }, CancellationToken.None);
+        new Installer().Install(new InstallOptions(Folder, true, true), _ => { }, CancellationToken.None);
         string notes = Path.Combine(Folder, "notes.txt");
         File.WriteAllText(notes, "the user's");
         string careers = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "JALROVIK");
@@ -70,14 +69,14 @@ public sealed class InstallerTests : IDisposable
         File.WriteAllText(career, "{}");
         try
         {
-            JALROVIK.Setup.Installer.Uninstall(null);
+            Installer.Uninstall(null);
 
             Assert.False(File.Exists(Path.Combine(Folder, "JALROVIK.App.exe")));
             Assert.False(Directory.Exists(Path.Combine(Folder, "runtime")));
             Assert.True(File.Exists(notes));
             Assert.False(File.Exists(Path.Combine(_root, "Desktop", "Football Director.url")));
             Assert.False(File.Exists(Path.Combine(_root, "Programs", "Football Director.url")));
-            Assert.Null(JALROVIK.Setup.Installer.InstalledDirectory());
+            Assert.Null(Installer.InstalledDirectory());
             Assert.True(File.Exists(career));
         }
         finally
