@@ -114,7 +114,7 @@ public sealed class CloudService
         catch (Exception ex) { return (false, "", $"Connection error: {ex.Message}"); }
     }
 
-    public async Task<System.Collections.Generic.List<CloudSaveInfo>> ListSavesAsync()
+    public async Task<List<CloudSaveInfo>> ListSavesAsync()
     {
         if (!IsLoggedIn) return [];
         try
@@ -125,7 +125,7 @@ public sealed class CloudService
             if (resp.IsSuccessStatusCode)
             {
                 var json = JObject.Parse(await resp.Content.ReadAsStringAsync());
-                return json["saves"]?.ToObject<System.Collections.Generic.List<CloudSaveInfo>>() ?? [];
+                return json["saves"]?.ToObject<List<CloudSaveInfo>>() ?? [];
             }
         }
         catch { }

@@ -24,7 +24,7 @@ public sealed partial class ClubView : UserControl
         try
         {
             var d = await _services.Backend.InvokeAsync<dynamic>("getClubHub", null);
-            var infoLines = new System.Collections.Generic.List<string>();
+            var infoLines = new List<string>();
             infoLines.Add($"Club name: {d.club.name}");
             infoLines.Add($"Country: {d.club.country}");
             infoLines.Add($"Stadium: {d.club.stadium}");
