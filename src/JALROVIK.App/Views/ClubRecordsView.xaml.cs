@@ -50,7 +50,7 @@ public partial class ClubRecordsView : UserControl
             ListHelpers.SelectAndFocusIndex(RecordsList, 0);
             DetailText.Text = _items[0];
         }
-        catch (System.Exception ex)
+        catch (Exception ex)
         {
             SummaryText.Text = "Club records could not be loaded.";
             RecordsList.ItemsSource = null;

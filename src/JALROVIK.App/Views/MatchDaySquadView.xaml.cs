@@ -47,7 +47,7 @@ public sealed partial class MatchDaySquadView : UserControl
                 Announce.SetLiveText(CountText, "No squad data available.");
             }
         }
-        catch (System.Exception ex)
+        catch (Exception ex)
         {
             Announce.SetLiveText(StatusText, ex.Message);
         }
@@ -115,7 +115,7 @@ public sealed partial class MatchDaySquadView : UserControl
     {
         var count = _players.Count(p => p.Selected);
         var unavailable = _players.Where(p => p.Selected && !p.Available).Select(p => p.Name).ToList();
-        var hasGoalkeeper = _players.Any(p => p.Selected && string.Equals(p.Position, "Goalkeeper", System.StringComparison.OrdinalIgnoreCase));
+        var hasGoalkeeper = _players.Any(p => p.Selected && string.Equals(p.Position, "Goalkeeper", StringComparison.OrdinalIgnoreCase));
 
         string message;
 
@@ -159,7 +159,7 @@ public sealed partial class MatchDaySquadView : UserControl
             _services.Session.PendingStatusMessage = $"Squad saved. {result.SelectedCount} players selected for the starting eleven. Ready to kick off.";
             _services.Navigation.GoBack();
         }
-        catch (System.Exception ex)
+        catch (Exception ex)
         {
             Announce.SetLiveText(StatusText, "Squad not saved. " + ex.Message);
         }

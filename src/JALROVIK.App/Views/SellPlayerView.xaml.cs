@@ -41,7 +41,7 @@ public sealed partial class SellPlayerView : UserControl
                 UpdateSelected(0);
             }
         }
-        catch (System.Exception exception)
+        catch (Exception exception)
         {
             Announce.SetLiveText(StatusText, exception.Message);
         }
@@ -126,7 +126,7 @@ public sealed partial class SellPlayerView : UserControl
                 UpdateSelected(playerIndex);
             }
         }
-        catch (System.Exception exception)
+        catch (Exception exception)
         {
             Announce.SetLiveText(StatusText, exception.Message);
         }
@@ -165,7 +165,7 @@ public sealed partial class SellPlayerView : UserControl
                 UpdateSelected(playerIndex);
             }
         }
-        catch (System.Exception exception)
+        catch (Exception exception)
         {
             Announce.SetLiveText(StatusText, exception.Message);
         }
