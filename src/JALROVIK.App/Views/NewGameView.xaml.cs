@@ -16,7 +16,7 @@ public partial class NewGameView : UserControl
 
     // Remember the choice between visits.
     private const string GeneratedPackId = "";
-    private static string? s_lastPackId;
+    private static string? _lastPackId;
 
     public NewGameView(AppServices services)
     {
@@ -52,9 +52,9 @@ public partial class NewGameView : UserControl
         }
         PackCombo.Items.Add(new ComboBoxItem { Content = "Generated players (fictional)", Tag = GeneratedPackId });
 
-        var saved = s_lastPackId == null
+        var saved = _lastPackId == null
             ? -1
-            : PackCombo.Items.Cast<ComboBoxItem>().ToList().FindIndex(i => i.Tag?.ToString() == s_lastPackId);
+            : PackCombo.Items.Cast<ComboBoxItem>().ToList().FindIndex(i => i.Tag?.ToString() == _lastPackId);
         PackCombo.SelectedIndex = saved >= 0 ? saved : 0;
         UpdatePackDescription();
     }
@@ -77,7 +77,7 @@ public partial class NewGameView : UserControl
 
     private void PackCombo_SelectionChanged(object sender, SelectionChangedEventArgs e)
     {
-        s_lastPackId = SelectedPackId;
+        _lastPackId = SelectedPackId;
         UpdatePackDescription();
     }
 
