@@ -136,6 +136,7 @@ internal sealed class SetupForm : Form
             // progress bar is only nudged every 1 000th of the way because each change notifies an
             // assistive technology.
             int lastReported = -1;
+            int lastSpoken = 0;
             await Task.Run(() =>
             {
                 new Installer().Install(options, fraction =>
@@ -152,8 +153,9 @@ internal sealed class SetupForm : Form
                         // Only speak progress every ten per cent so it does not interrupt what
                         // the reader is doing.
                         int percent = thousandths / 10;
-                        if (percent % 10 == 0 && percent > 0)
+                        if (percent % 10 == 0 && percent > lastSpoken)
                         {
+                            lastSpoken = percent;
                             Say($"{percent} per cent.", andProgress: true);
                         }
                     }));
