@@ -70,7 +70,15 @@ public sealed class MultiplayerService
         var address = Environment.GetEnvironmentVariable("JALROVIK_RELAY") ?? DefaultRelay;
         var colon = address.LastIndexOf(':');
         var client = new TcpClient();
-        await client.ConnectAsync(address[..colon], int.Parse(address[(colon + 1)..]));
+        try
+        {
+            await client.ConnectAsync(address[..colon], int.Parse(address[(colon + 1)..]));
+        }
+        catch
+        {
+            client.Dispose();
+            throw;
+        }
         var stream = client.GetStream();
         _client = client;
         _writer = new StreamWriter(stream) { AutoFlush = true };
