@@ -89,6 +89,7 @@ public sealed class BackendHostClient : IDisposable
             StandardErrorEncoding = Encoding.UTF8,
         };
 
+        Dispose();
         _stderrBuffer = string.Empty;
         _process = new Process { StartInfo = startInfo, EnableRaisingEvents = true };
         _process.ErrorDataReceived += (_, args) =>
