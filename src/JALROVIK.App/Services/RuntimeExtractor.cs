@@ -132,7 +132,7 @@ public static class RuntimeExtractor
             {
                 source.CopyTo(target);
             }
-            System.IO.Compression.ZipFile.ExtractToDirectory(zipPath, pythonDir);
+            System.IO.Compression.ZipFile.ExtractToDirectory(zipPath, pythonDir, overwriteFiles: true);
         }
         finally
         {
