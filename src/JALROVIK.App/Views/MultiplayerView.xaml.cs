@@ -306,6 +306,13 @@ public partial class MultiplayerView : UserControl
             }
         }
 
+        if (!_matchPlaybackRunning) // cut short: the match was not played to full time
+        {
+            _matchInProgress = false;
+            UpdateUI();
+            return;
+        }
+
         MinuteText.Text = "Full Time";
         AppendLine("");
         AppendLine($"FINAL:  {match.HomeClub}  {hg} - {ag}  {match.AwayClub}");
