@@ -293,6 +293,7 @@ public partial class MatchDayView : UserControl
 
     private void SkipLiveButton_Click(object sender, RoutedEventArgs e)
     {
+        if (_liveTimer == null) return; // the second half's events have not arrived yet
         _liveTimer?.Stop();
         _liveTimer = null;
 
