@@ -63,7 +63,12 @@ public sealed partial class LoanMarketView : UserControl
                 return;
             }
 
-            if (!int.TryParse(LoanFeeBox.Text.Replace(",", ""), out var fee)) fee = 0;
+            if (!int.TryParse(LoanFeeBox.Text.Replace(",", ""), out var fee))
+            {
+                Announce.SetLiveText(StatusText, "Enter a valid whole number for the loan fee.");
+                LoanFeeBox.Focus(FocusState.Programmatic);
+                return;
+            }
             var contrib = int.Parse((WageContribCombo.SelectedItem as ComboBoxItem)?.Tag?.ToString() ?? "50");
 
             var result = await _services.Backend.InvokeAsync<JObject>("submitLoanBid", new
