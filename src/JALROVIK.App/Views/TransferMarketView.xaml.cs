@@ -15,6 +15,7 @@ namespace JALROVIK.App.Views
         private readonly AppServices _services;
         private readonly ObservableCollection<string> _playerRows = new ObservableCollection<string>();
         private bool _loading;
+        private bool _reloadQueued;
         private bool _suspendEvents;
         private bool _suspendSelectionChanged;
         private int _loadVersion;
@@ -139,9 +140,17 @@ namespace JALROVIK.App.Views
             {
                 _loading = false;
             }
+
+            // A filter changed while this load ran: load again for the filters now shown.
+            if (_reloadQueued)
+            {
+                _reloadQueued = false;
+                _currentPage = 0;
+                await LoadMarketAsync();
+            }
         }
 
-        public void RefreshAfterTransaction()
+        public async void RefreshAfterTransaction()
         {
             if (_loading || !IsLoaded)
             {
@@ -149,7 +158,14 @@ namespace JALROVIK.App.Views
             }
 
             _preferredSelectionIndex = PlayersList.SelectedIndex >= 0 ? PlayersList.SelectedIndex : 0;
-            _ = LoadMarketAsync();
+            try
+            {
+                await LoadMarketAsync();
+            }
+            catch (Exception ex)
+            {
+                Announce.SetLiveText(StatusText, "Could not load the transfer market: " + ex.Message);
+            }
         }
 
         private static string GetSelectedTagOrDefault(ComboBox combo, string fallback)
@@ -312,6 +328,12 @@ namespace JALROVIK.App.Views
         {
             try
             {
+                if (_loading && IsLoaded)
+                {
+                    _reloadQueued = true;
+                    return;
+                }
+
                 if (_loading || _suspendEvents || !IsLoaded)
                 {
                     return;
