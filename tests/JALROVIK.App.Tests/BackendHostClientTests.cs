@@ -204,17 +204,16 @@ public sealed class BackendHostClientTests
     [Fact]
     public async Task A_backend_that_exited_is_released_when_the_next_call_starts_it_again()
     {
-        static int Pipes() => new DirectoryInfo("/proc/self/fd").GetFileSystemInfos().Count(f => f.LinkTarget?.StartsWith("pipe:") == true);
         var script = Path.Combine(RuntimeExtractor.GetRuntimeRoot(), "backend_host", "app.py");
         var real = File.ReadAllText(script);
         using var backend = new BackendHostClient();
         File.WriteAllText(script, "print('ready', flush=True)\n");
         try
         {
-            var before = Pipes();
+            var before = StandIn.OpenDescriptors("pipe:");
             for (var i = 0; i < 10; i++)
                 await Assert.ThrowsAnyAsync<Exception>(() => backend.InvokeAsync<JObject>("bootstrap"));
-            Assert.True(Pipes() - before < 15);
+            Assert.True(StandIn.OpenDescriptors("pipe:") - before < 15);
         }
         finally
         {

@@ -1,4 +1,3 @@
-using System.Net;
 using System.Net.Sockets;
 using JALROVIK.App.Services;
 using Xunit;
@@ -88,18 +87,12 @@ public sealed class MultiplayerTests
     [Fact]
     public async Task A_refused_connection_leaves_no_socket_open()
     {
-        // Each open socket is a link named socket:[...] among this process's descriptors.
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-        listener.Stop();
-        Environment.SetEnvironmentVariable("JALROVIK_RELAY", $"127.0.0.1:{port}");
-        static int Sockets() => new DirectoryInfo("/proc/self/fd").GetFileSystemInfos().Count(f => f.LinkTarget?.StartsWith("socket:") == true);
-        var before = Sockets();
+        Environment.SetEnvironmentVariable("JALROVIK_RELAY", $"127.0.0.1:{StandIn.FreePort()}");
+        var before = StandIn.OpenDescriptors("socket:");
 
         for (var i = 0; i < 40; i++)
             await Assert.ThrowsAnyAsync<SocketException>(() => new MultiplayerService().CreateRoomAsync("Host United", "England"));
 
-        Assert.True(Sockets() - before < 20);
+        Assert.True(StandIn.OpenDescriptors("socket:") - before < 20);
     }
 }

@@ -11,10 +11,7 @@ public sealed class StandIn : IDisposable
 
     public StandIn(string script)
     {
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        Port = ((IPEndPoint)listener.LocalEndpoint).Port;
-        listener.Stop();
+        Port = FreePort();
         _process = Process.Start(new ProcessStartInfo("python3")
         {
             ArgumentList = { Path.Combine(AppContext.BaseDirectory, "stubs", script), Port.ToString() },
@@ -26,6 +23,20 @@ public sealed class StandIn : IDisposable
     }
 
     public int Port { get; }
+
+    /// <summary>A port on 127.0.0.1 that nothing listens on.</summary>
+    public static int FreePort()
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+        listener.Stop();
+        return port;
+    }
+
+    /// <summary>How many of this process's descriptors are of a kind ("pipe:", "socket:"), as Linux names them.</summary>
+    public static int OpenDescriptors(string kind)
+        => new DirectoryInfo("/proc/self/fd").GetFileSystemInfos().Count(f => f.LinkTarget?.StartsWith(kind) == true);
 
     public void Dispose()
     {
