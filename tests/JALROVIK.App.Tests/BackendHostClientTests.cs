@@ -210,9 +210,14 @@ public sealed class BackendHostClientTests
         File.WriteAllText(script, "print('ready', flush=True)\n");
         try
         {
+            // The first start also opens the runtime's own pipes; the pause lets each backend exit, so every later call starts one again.
+            await Assert.ThrowsAnyAsync<Exception>(() => backend.InvokeAsync<JObject>("bootstrap"));
             var before = StandIn.OpenDescriptors("pipe:");
             for (var i = 0; i < 10; i++)
+            {
+                await Task.Delay(200);
                 await Assert.ThrowsAnyAsync<Exception>(() => backend.InvokeAsync<JObject>("bootstrap"));
+            }
             Assert.True(StandIn.OpenDescriptors("pipe:") - before < 15);
         }
         finally
