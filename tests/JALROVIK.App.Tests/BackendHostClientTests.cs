@@ -113,8 +113,8 @@ public sealed class BackendHostClientTests
     public async Task A_bid_contract_and_completion_sign_a_market_player()
     {
         using var backend = new BackendHostClient();
-        await NewCareerAsync(backend);
-        var market = await backend.InvokeAsync<TransferMarketResponse>("getTransferMarket", new { playerType = "Transfer", paymentMax = 1000000 });
+        var dashboard = await NewCareerAsync(backend);
+        var market = await backend.InvokeAsync<TransferMarketResponse>("getTransferMarket", new { playerType = "Transfer", paymentMax = dashboard.Club.TransferBudget });
         var target = market.Players.First();
 
         var low = await backend.InvokeAsync<JObject>("submitTransferBid", new { playerId = target.PlayerId, amount = 1 });
