@@ -306,12 +306,7 @@ public partial class MultiplayerView : UserControl
             }
         }
 
-        if (!_matchPlaybackRunning) // cut short: the match was not played to full time
-        {
-            _matchInProgress = false;
-            UpdateUI();
-            return;
-        }
+        if (!_matchPlaybackRunning) return; // cut short: whoever stopped it has already reset the match
 
         MinuteText.Text = "Full Time";
         AppendLine("");
